@@ -10,22 +10,24 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Services.ConfigureHttpJsonOptions(options => options.SerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower);
 var app = builder.Build();
 var todaySeconds = app.Configuration.GetValue("today-seconds", 0);
+const string Prefix = "/api/weldebex/v1";
 var interval = TimeSpan.FromSeconds(1);
+var lifetime = TimeSpan.FromSeconds(300);
 var authorizations = new List<Authorization>();
 var apiKeys = new HashSet<string>();
 var gate = new object();
-var api = app.MapGroup("/api/weldebex/v1");
+var api = app.MapGroup(Prefix);
 
 api.MapPost("/device-authorizations", (StartRequest body, HttpRequest request) =>
 {
     if (body.DeviceId is null || string.IsNullOrWhiteSpace(body.DeviceName)) return Results.Json(new { Status = "invalid_request" }, statusCode: 400);
-    var authorization = new Authorization(Guid.NewGuid(), RandomText(), RandomNumberGenerator.GetString("BCDFGHJKLMNPQRSTVWXZ", 8), DateTimeOffset.UtcNow.AddSeconds(300));
+    var authorization = new Authorization(Guid.NewGuid(), RandomText(), RandomNumberGenerator.GetString("BCDFGHJKLMNPQRSTVWXZ", 8), DateTimeOffset.UtcNow + lifetime);
     lock (gate) authorizations.Add(authorization);
-    var page = $"{request.Scheme}://{request.Host}/api/weldebex/v1/device";
+    var page = $"{request.Scheme}://{request.Host}{Prefix}/device";
     return Results.Json(new
     {
         authorization.AuthorizationId, authorization.DeviceCode, authorization.UserCode, VerificationUri = page,
-        VerificationUriComplete = page + "?user_code=" + authorization.UserCode, ExpiresIn = 300, Interval = interval.TotalSeconds
+        VerificationUriComplete = page + "?user_code=" + authorization.UserCode, ExpiresIn = lifetime.TotalSeconds, Interval = interval.TotalSeconds
     }, statusCode: 201);
 });
 
