@@ -18,13 +18,14 @@ public sealed partial class TrackerConfigFile(string path)
         var replaced = false;
         for (var i = 0; i < lines.Count; i++)
         {
-            // Only the first matching line is replaced; later duplicates stay.
+            // Only the first matching line before the first section header is replaced; later duplicates stay.
+            if (lines[i].TrimStart().StartsWith('[')) break;
             if (!TopLevelApiUrl().IsMatch(lines[i])) continue;
             lines[i] = replacement;
             replaced = true;
             break;
         }
-        // With no match, the line goes first.
+        // With no top-level match, the line goes first.
         if (!replaced) lines.Insert(0, replacement);
         Directory.CreateDirectory(Path.GetDirectoryName(path)!);
         // Written to a per-process temp file, then moved over the target whole.

@@ -22,11 +22,11 @@ public sealed class TrackerConfigFileTests : IDisposable
     [Fact]
     public void SetApiUrlPutsTheLineFirstAndEscapesQuotesAndBackslashes()
     {
-        File.WriteAllLines(ConfigPath, ["log = true", "[proxy]"]);
+        File.WriteAllLines(ConfigPath, ["log = true", "[proxy]", "api_url = \"proxy\""]);
 
         new TrackerConfigFile(ConfigPath).SetApiUrl("http://weldebex.test/a\"b\\c");
 
-        Assert.Equal(["api_url = \"http://weldebex.test/a\\\"b\\\\c\"", "log = true", "[proxy]"], File.ReadAllLines(ConfigPath));
+        Assert.Equal(["api_url = \"http://weldebex.test/a\\\"b\\\\c\"", "log = true", "[proxy]", "api_url = \"proxy\""], File.ReadAllLines(ConfigPath));
     }
 
     [Theory]
